@@ -15,9 +15,9 @@ namespace MastercamSpaceClaimPlugIn
     {
         #region private members or constants
 
-        private const ExportFormat DefaultMasterCamToSpaceClaimFormat = ExportFormat.StepAsDirect;
+        private const ExportFormat DefaultMasterCamToSpaceClaimFormat = ExportFormat.STEP;
 
-        private const ExportFormat DefaultSpaceClaimToMasterCamFormat = ExportFormat.BinarySat;
+        private const ExportFormat DefaultSpaceClaimToMasterCamFormat = ExportFormat.AcisBinary;
 
         private static SpaceClaimPlugInBaseHelper plugInHelper;
 
@@ -145,7 +145,7 @@ namespace MastercamSpaceClaimPlugIn
 
                         // If SpaceClaim does not supply a preferred format, binary SAT is used for
                         // the file it writes.
-                        if (!addinBridge.TryGetExportFromSpaceClaimFormat(ref format))
+                        if (!addinBridge.TryGetExportFromSpaceClaimFormat(out format))
                             format = DefaultSpaceClaimToMasterCamFormat;
 
                         // fileName is an out value, so it is always assigned here and can appear
@@ -199,18 +199,18 @@ namespace MastercamSpaceClaimPlugIn
             // including it.
             switch (fmt)
             {
-                case ExportFormat.BinaryDirectory:
+                case ExportFormat.ParasolidBinary:
                     return ".x_b";
-                case ExportFormat.TextDirectory:
+                case ExportFormat.ParasolidText:
                     return ".x_t";
-                case ExportFormat.StepAsDirect:
+                case ExportFormat.STEP:
                     return ".stp";
-                case ExportFormat.Sat:
+                case ExportFormat.AcisText:
                     return ".sat";
-                case ExportFormat.BinarySat:
-                // Undefined and any format not listed map to the binary SAT extension, the same as
+                case ExportFormat.AcisBinary:
+                // None and any format not listed map to the binary SAT extension, the same as
                 // the import default.
-                case ExportFormat.Undefined:
+                case ExportFormat.None:
                 default:
                     return ".sab";
             }
@@ -299,7 +299,7 @@ namespace MastercamSpaceClaimPlugIn
 
                         // If SpaceClaim does not supply a preferred format, STEP is used for the
                         // file Mastercam saves.
-                        if (!addinBridge.TryGetImportToSpaceClaimFormat(ref format))
+                        if (!addinBridge.TryGetImportToSpaceClaimFormat(out format))
                             format = DefaultMasterCamToSpaceClaimFormat;
 
                         // use the name of the current part, or a temporary name if there is none

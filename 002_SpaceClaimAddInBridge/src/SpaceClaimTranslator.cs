@@ -6,6 +6,7 @@ using System.IO;
 using Line = SpaceClaim.Api.V9.Geometry.Line;
 using System.Windows.Forms;
 using Point = SpaceClaim.Api.V9.Geometry.Point;
+using Application = SpaceClaim.Api.V9.Application;
 using SpaceClaimAddInBridge.Properties;
 
 namespace SpaceClaimAddInBridge
