@@ -81,18 +81,17 @@ namespace Example
         private static void CallBridge(Action<AddInBridge> call)
         {
             AddInBridge bridge = AppDomainHelper.CreateTypeInNewDomain<AddInBridge>("Example AddInBridge");
-            try
+            using (new AppDomainWrapper(bridge.AppDomain))
             {
-                bridge.AttachToSpaceClaim(true);
-                call(bridge);
-            }
-            catch (Exception exc)
-            {
-                Console.WriteLine(exc.Message);
-            }
-            finally
-            {
-                AppDomain.Unload(bridge.AppDomain);
+                try
+                {
+                    bridge.AttachToSpaceClaim(true);
+                    call(bridge);
+                }
+                catch (Exception exc)
+                {
+                    Console.WriteLine(exc.Message);
+                }
             }
         }
     }
