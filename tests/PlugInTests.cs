@@ -84,10 +84,12 @@ namespace Tests
         [Fact]
         public void ExportReplacesTheTaggedDocumentAndImportBringsItBack()
         {
+            string[] tempFiles = Directory.GetFiles(Path.GetTempPath());
             string part = WriteFile("bracket.mcx", "first");
             Assert.True(FileManager.Open(false, part, true));
             Assert.Equal(MCamReturn.NoErrors, plugIn.Export(0));
             WaitForExport();
+            Assert.Empty(Directory.GetFiles(Path.GetTempPath()).Except(tempFiles));
             WriteFile("bracket.mcx", "second");
             Assert.True(FileManager.Open(false, part, true));
             Assert.Equal(MCamReturn.NoErrors, plugIn.Export(0));

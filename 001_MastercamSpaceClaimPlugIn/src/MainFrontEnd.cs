@@ -303,7 +303,7 @@ namespace MastercamSpaceClaimPlugIn
                             format = DefaultMasterCamToSpaceClaimFormat;
 
                         // use the name of the current part, or a temporary name if there is none
-                        string partName = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
+                        string partName = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
                         // With a current file such as "bracket.mcx" and the STEP format, the
                         // output is "bracket.stp" in the temp folder; a file of the same name
                         // there is written over.
