@@ -21,8 +21,6 @@ namespace MastercamSpaceClaimPlugIn
 
         private static SpaceClaimPlugInBaseHelper plugInHelper;
 
-        private static WaitCallback _runIt;
-
         #endregion
 
 
@@ -36,10 +34,6 @@ namespace MastercamSpaceClaimPlugIn
         /// </summary>
         static MainFrontEnd()
         {
-            // The helper stays null until the resolver is hooked up, so nothing that runs before
-            // this point can use it.
-            plugInHelper = null;
-
             // test for a refrenced assembly in the current directory -- always use this one
             Assembly bridgeAssy = typeof(AddInBridge).Assembly;
             // The handler only answers for the exact full name of the bridge assembly and returns
@@ -128,7 +122,7 @@ namespace MastercamSpaceClaimPlugIn
 
                 try
                 {
-                    ExportFormat format = default(ExportFormat);
+                    ExportFormat format;
                     
                     AddInBridge addinBridge = AppDomainHelper.CreateTypeInNewDomain<AddInBridge>("MastercamSpaceClaim AddInBridge");
                     if (addinBridge == null)
@@ -244,12 +238,10 @@ namespace MastercamSpaceClaimPlugIn
                 try
                 {
                     // the export calls back into Mastercam, so it is run on a worker thread
-                    if (_runIt == null)
-                        _runIt = RunIt;
                     // Export returns NoErrors as soon as the work item is queued, so the result
                     // only means the export was started; failures are reported later by RunIt
                     // through DisplayError.
-                    ThreadPool.QueueUserWorkItem(_runIt);
+                    ThreadPool.QueueUserWorkItem(RunIt);
                     return MCamReturn.NoErrors;
                 }
                 catch (Exception exc)
@@ -279,7 +271,7 @@ namespace MastercamSpaceClaimPlugIn
         /// </summary>
         private static void RunIt(object state)
         {
-            ExportFormat format = default(ExportFormat);
+            ExportFormat format;
 
             try
             {
@@ -340,10 +332,10 @@ namespace MastercamSpaceClaimPlugIn
     {
         public MessageWrapper(string message)
         {
-            DisplayMessge(message);
+            DisplayMessage(message);
         }
 
-        public void DisplayMessge(string message)
+        public void DisplayMessage(string message)
         {
             PromptManager.Clear();
             PromptManager.WriteString(message);
