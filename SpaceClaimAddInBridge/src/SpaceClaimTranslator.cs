@@ -49,42 +49,30 @@ namespace SpaceClaimAddInBridge
         /// null, empty or missing path makes the task return without opening anything, and the
         /// method still returns true. Failures surface only as exceptions.
         /// </summary>
-        public static bool ImportToSpaceClaim(string saveFileName)
+        public static bool ImportToSpaceClaim(string fileName)
         {
-            Task changeOptionsTask = null;
-            try
-            {
-                var executeTaskName = "Load File";
-                if (changeOptionsTask == null)
+            var executeTaskName = "Load File";
+            Task loadFileTask = new Task(
+                () =>
                 {
-                    changeOptionsTask = new Task(
-                        () =>
-                        {
-                            if (string.IsNullOrEmpty(saveFileName) || !File.Exists(saveFileName))
-                                return;
+                    if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                        return;
 
-                            ImportOptions importOptions = Application.UserOptions.Import;
-                            // Always unset 'UseMatchingDocuments', we don't handle
-                            // files or beams with instances
-                            importOptions.UseMatchingDocuments = false;
+                    ImportOptions importOptions = Application.UserOptions.Import;
+                    // Always unset 'UseMatchingDocuments', we don't handle
+                    // files or beams with instances
+                    importOptions.UseMatchingDocuments = false;
 
-                            // Open file
-                            Document.Open(saveFileName, importOptions);
-                        }
-                    );
+                    // Open file
+                    Document.Open(fileName, importOptions);
                 }
+            );
 
-                Command.ExecuteTask(executeTaskName, changeOptionsTask);
+            Command.ExecuteTask(executeTaskName, loadFileTask);
 
-                // Reached only if ExecuteTask returns, so a failing import leaves the file on
-                // disk.
-                if (File.Exists(saveFileName)) File.Delete(saveFileName);
-                saveFileName = null;
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Reached only if ExecuteTask returns, so a failing import leaves the file on
+            // disk.
+            if (File.Exists(fileName)) File.Delete(fileName);
 
             return true;
         }
@@ -93,93 +81,81 @@ namespace SpaceClaimAddInBridge
         /// Same as the single-argument overload, but first closes any document tagged with the same
         /// original file name, then tags the newly opened document with it.
         /// </summary>
-        public static bool ImportToSpaceClaim(string saveFileName, string originalFileName)
+        public static bool ImportToSpaceClaim(string fileName, string originalFileName)
         {
-            Task changeOptionsTask = null;
-            try
-            {
-                var executeTaskName = "Load File";
-                if (changeOptionsTask == null)
+            var executeTaskName = "Load File";
+            Task loadFileTask = new Task(
+                () =>
                 {
-                    changeOptionsTask = new Task(
-                        () =>
+                    if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                        return;
+
+                    ImportOptions importOptions = Application.UserOptions.Import;
+                    // Always unset 'UseMatchingDocuments', we don't handle
+                    // files or beams with instances
+                    importOptions.UseMatchingDocuments = false;
+
+                    // lookup for documents having changed file name
+                    Window existingWindow = null;
+                    // The first window whose document's OriginalFileName property equals
+                    // originalFileName exactly wins. The comparison is case-sensitive, so
+                    // a null originalFileName never matches.
+                    foreach (var window in Window.AllWindows)
+                    {
+                        var doc = window.Document;
+                        foreach (var p in doc.CustomProperties.Values)
                         {
-                            if (string.IsNullOrEmpty(saveFileName) || !File.Exists(saveFileName))
-                                return;
-
-                            ImportOptions importOptions = Application.UserOptions.Import;
-                            // Always unset 'UseMatchingDocuments', we don't handle
-                            // files or beams with instances
-                            importOptions.UseMatchingDocuments = false;
-
-                            // lookup for documents having changed file name
-                            Window existingWindow = null;
-                            // The first window whose document's OriginalFileName property equals
-                            // originalFileName exactly wins. The comparison is case-sensitive, so
-                            // a null originalFileName never matches.
-                            foreach (var window in Window.AllWindows)
+                            if (p.Name == Resources.OriginalFileName && p.Value is string)
                             {
-                                var doc = window.Document;
-                                foreach (var p in doc.CustomProperties.Values)
+                                var val = (string)p.Value;
+                                if (val == originalFileName)
                                 {
-                                    if (p.Name == Resources.OriginalFileName && p.Value is string)
-                                    {
-                                        var val = (string)p.Value;
-                                        if (val == originalFileName)
-                                        {
-                                            existingWindow = window;
-                                            break;
-                                        }
-                                    }
+                                    existingWindow = window;
+                                    break;
                                 }
-                                if (existingWindow != null) break;
-                            }
-
-                            // close existing document if found
-                            if (existingWindow != null)
-                            {
-                                // CloseDocument acts on the active window, so the match must be
-                                // activated first.
-                                Window.ActiveWindow = existingWindow;
-
-                                Command.GetCommand("CloseDocument").Execute();
-                            }
-                            
-                            // If the matched window survives the close, nothing is opened, and the
-                            // file is still deleted after the task.
-                            if (existingWindow == null || existingWindow.IsDeleted)
-                            {
-                                // Open file
-                                IEnumerable<Window> wList;
-                                try
-                                {
-                                    wList = Document.Open(saveFileName, importOptions);
-                                }
-                                catch (System.Exception exception)
-                                {
-                                    // Only the message of the underlying exception is kept; the
-                                    // inner exception is dropped.
-                                    throw new ApplicationException(string.Format(Resources.FailedToImportFileToSpaceClaim, saveFileName) + ". " + exception.Message);
-                                }
-
-                                // This tag lets a later import with the same original name find
-                                // and replace this document. Open must return at least one window,
-                                // because First() throws on an empty sequence.
-                                var cp = CustomProperty.Create(wList.First().Document, Resources.OriginalFileName, originalFileName);
                             }
                         }
-                    );
+                        if (existingWindow != null) break;
+                    }
+
+                    // close existing document if found
+                    if (existingWindow != null)
+                    {
+                        // CloseDocument acts on the active window, so the match must be
+                        // activated first.
+                        Window.ActiveWindow = existingWindow;
+
+                        Command.GetCommand("CloseDocument").Execute();
+                    }
+                            
+                    // If the matched window survives the close, nothing is opened, and the
+                    // file is still deleted after the task.
+                    if (existingWindow == null || existingWindow.IsDeleted)
+                    {
+                        // Open file
+                        IEnumerable<Window> wList;
+                        try
+                        {
+                            wList = Document.Open(fileName, importOptions);
+                        }
+                        catch (System.Exception exception)
+                        {
+                            // Only the message of the underlying exception is kept; the
+                            // inner exception is dropped.
+                            throw new ApplicationException(string.Format(Resources.FailedToImportFileToSpaceClaim, fileName) + ". " + exception.Message);
+                        }
+
+                        // This tag lets a later import with the same original name find
+                        // and replace this document. Open must return at least one window,
+                        // because First() throws on an empty sequence.
+                        CustomProperty.Create(wList.First().Document, Resources.OriginalFileName, originalFileName);
+                    }
                 }
+            );
 
-                Command.ExecuteTask(executeTaskName, changeOptionsTask);
+            Command.ExecuteTask(executeTaskName, loadFileTask);
 
-                if (File.Exists(saveFileName)) File.Delete(saveFileName);
-                saveFileName = null;
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            if (File.Exists(fileName)) File.Delete(fileName);
 
             return true;
         }
@@ -212,9 +188,8 @@ namespace SpaceClaimAddInBridge
 
             var documentName = !string.IsNullOrEmpty(doc.Path) ? Path.GetFileName(doc.Path) : part.Name;
 
-            PartExportFormat partExportFormat;
             string extension;
-            partExportFormat = GetPartExportFormat(exportFormat, out extension);
+            PartExportFormat partExportFormat = GetPartExportFormat(exportFormat, out extension);
 
             // Export file to temporary file then copy it to our storage
             var filename = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(documentName)) + extension;
@@ -224,24 +199,20 @@ namespace SpaceClaimAddInBridge
             using (new SetIncubatorOption(alignNormals ? "AlignFaceAndSurfaceNormalsDuringExport" : null))
             {
                 var executeTaskName = Resources.ExportActiveDocument;
-                Task exportTask = null;
-                if (exportTask == null)
-                {
-                    exportTask = new Task(
-                        () =>
+                Task exportTask = new Task(
+                    () =>
+                    {
+                        ExportOptions exportOptions = null;
+                        try
                         {
-                            ExportOptions exportOptions = null;
-                            try
-                            {
-                                part.Export(partExportFormat, filename, true, exportOptions);
-                            }
-                            catch (System.Exception exception)
-                            {
-                                throw new ApplicationException(string.Format(Resources.FailedToExportSpaceClaimDoc, filename) + ". " + exception.Message);
-                            }
+                            part.Export(partExportFormat, filename, true, exportOptions);
                         }
-                    );
-                }
+                        catch (System.Exception exception)
+                        {
+                            throw new ApplicationException(string.Format(Resources.FailedToExportSpaceClaimDoc, filename) + ". " + exception.Message);
+                        }
+                    }
+                );
 
                 Command.ExecuteTask(executeTaskName, exportTask);
             }
@@ -559,11 +530,11 @@ namespace SpaceClaimAddInBridge
             saveDialog.FileName = documentName;
             if (saveDialog.ShowDialog() == DialogResult.OK)
             {
-                string location2;
+                string chosenLocation;
                 // Written to disk only by Settings.Default.Save() after a successful export.
-                if (TryGetDirectory(saveDialog, out location2))
+                if (TryGetDirectory(saveDialog, out chosenLocation))
                 {
-                    Settings.Default.FileSaveLocation = location2;
+                    Settings.Default.FileSaveLocation = chosenLocation;
                 }
 
                 var filename = saveDialog.FileName;
@@ -579,31 +550,26 @@ namespace SpaceClaimAddInBridge
                 // Stored as the enum name so TryGetSaveAsFromSpaceClaimFormat can parse it back.
                 Settings.Default.FileSaveType = Enum.GetName(typeof(ExportFormat), type);
 
-                PartExportFormat partExportFormat;
                 string extension;
-                partExportFormat = GetPartExportFormat(type, out extension);
+                PartExportFormat partExportFormat = GetPartExportFormat(type, out extension);
 
                 using (new SetIncubatorOption(alignNormals ? "AlignFaceAndSurfaceNormalsDuringExport" : null))
                 {
                     var executeTaskName = Resources.ExportActiveDocument;
-                    Task exportTask = null;
-                    if (exportTask == null)
-                    {
-                        exportTask = new Task(
-                            () =>
+                    Task exportTask = new Task(
+                        () =>
+                        {
+                            ExportOptions exportOptions = null;
+                            try
                             {
-                                ExportOptions exportOptions = null;
-                                try
-                                {
-                                    part.Export(partExportFormat, filename, true, exportOptions);
-                                }
-                                catch (System.Exception exception)
-                                {
-                                    throw new ApplicationException(string.Format(Resources.FailedToExportSpaceClaimDoc, filename) + ". " + exception.Message);
-                                }
+                                part.Export(partExportFormat, filename, true, exportOptions);
                             }
-                        );
-                    }
+                            catch (System.Exception exception)
+                            {
+                                throw new ApplicationException(string.Format(Resources.FailedToExportSpaceClaimDoc, filename) + ". " + exception.Message);
+                            }
+                        }
+                    );
 
                     Command.ExecuteTask(executeTaskName, exportTask);
                 }
